@@ -61,8 +61,8 @@ namespace CYBEZA.Common
         public bool InDataset(string name)
         {
             bool retVal = false;
-            // When Config has a row, ConfigOptions is never consulted here, unlike
-            // GetDatasetValue, which falls through to it.
+            // As in GetDatasetValue, ConfigOptions is consulted when the name is not a Config
+            // column.
             if (ds.Tables["Config"] != null && ds.Tables["Config"].Rows.Count > 0)
             {
                 // "Config" is removed anywhere in the name, so a key such as "ConfigX" also
@@ -73,7 +73,7 @@ namespace CYBEZA.Common
                     retVal = true;
                 }
             }
-            else if (ds.Tables["ConfigOptions"] != null)
+            if (!retVal && ds.Tables["ConfigOptions"] != null)
             {
                 DataRow[] validRows = ds.Tables["ConfigOptions"].Select(string.Format("PropertyName='{0}'", name.Replace("'", "''")));
                 // A name that matches several rows counts as absent, the same as no match.
@@ -357,10 +357,10 @@ namespace CYBEZA.Common
             get
             {
                 String val = GetDatasetValue("LocationStandardReports");
-                // Substring(10) drops "TALDAVEL_HOME" and the one separator character after it. For
+                // Substring(14) drops "TALDAVEL_HOME" and the one separator character after it. For
                 // example, "TALDAVEL_HOME\Reports" becomes InstallPath + "Reports".
                 if (val.StartsWith("TALDAVEL_HOME"))
-                    val = Configuration.InstallPath + val.Substring(10);
+                    val = Configuration.InstallPath + val.Substring(14);
                 return val;
             }
             set
@@ -375,7 +375,7 @@ namespace CYBEZA.Common
             {
                 String val = GetDatasetValue("LocationCustomReports");
                 if (val.StartsWith("TALDAVEL_HOME"))
-                    val = Configuration.InstallPath + val.Substring(10);
+                    val = Configuration.InstallPath + val.Substring(14);
                 return val;
             }
             set
@@ -390,7 +390,7 @@ namespace CYBEZA.Common
             {
                 String val = GetDatasetValue("LocationSavedReports");
                 if (val.StartsWith("TALDAVEL_HOME"))
-                    val = Configuration.InstallPath + val.Substring(10);
+                    val = Configuration.InstallPath + val.Substring(14);
                 return val;
             }
             set
@@ -686,15 +686,16 @@ namespace CYBEZA.Common
         }
 
         /// <summary>
-        /// True when the value is "true" in any case, or empty or missing. The setter writes "Y" or
-        /// "N", which then read back as false.
+        /// True when the value is "Y", "true" in any case, or empty or missing. The setter writes "Y"
+        /// or "N".
         /// </summary>
         public bool EnableOpenInExcel
         {
             get
             {
                 // default to true,
-                return GetDatasetValue("EnableOpenInExcel").Equals("TRUE", System.StringComparison.InvariantCultureIgnoreCase)
+                return GetDatasetValue("EnableOpenInExcel").Equals("Y")
+                    || GetDatasetValue("EnableOpenInExcel").Equals("TRUE", System.StringComparison.InvariantCultureIgnoreCase)
                     || GetDatasetValue("EnableOpenInExcel").Equals("", System.StringComparison.InvariantCultureIgnoreCase);
             }
             set

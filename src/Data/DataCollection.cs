@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using CYBEZA.Common;
-using CYBEZA.Data.Database;
 using CYBEZA.Logging;
 using CYBEZA.Exceptions;
 using CYBEZA.Security;

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Web.Security;
-using CYBEZA.Application;
 using CYBEZA.Common;
 using CYBEZA.Exceptions;
 using CYBEZA.Logging;
@@ -219,7 +218,7 @@ namespace CYBEZA.Modules
                 {
                     code = "REGISTRY_ACCESS_ERROR";
                     message = string.Format("Error accessing registry file: {0}", Common.Configuration.RegistryFilePath);
-                    Common.Trace.WriteMessages(TraceType.NOTE, Level.ERROR, Type.GetType("CYBEZA.Modules.WebModule"), methodName, "CYBEZA.Messages.CommonMessages", message, null, code);
+                    Common.Trace.WriteMessages(TraceType.NOTE, Level.ERROR, Type.GetType("CYBEZA.Modules.WebModule"), methodName, "CYBEZA.Messages.CommonMessages", message, null, code, null);
                     throw new RegistryAccessException(message);
                 }
             }

@@ -467,10 +467,10 @@ namespace CYBEZA.Reporting
         {
             set
             {
-                XmlNode tableReport = this.xmlDoc.SelectSingleNode("//default:Body/default:ReportItems/default:Table[@name='report_table']", this.ReportNamespace);
+                XmlNode tableReport = this.xmlDoc.SelectSingleNode("//default:Body/default:ReportItems/default:Table[@Name='report_table']", this.ReportNamespace);
                 if (tableReport != null)
                 {
-                    XmlNode pageBreakNode = tableReport.SelectSingleNode("PageBreakAtStart", this.ReportNamespace);
+                    XmlNode pageBreakNode = tableReport.SelectSingleNode("default:PageBreakAtStart", this.ReportNamespace);
                     if (pageBreakNode == null)
                     {
                         // A page break is added only when one is wanted and none exists. It is

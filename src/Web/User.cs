@@ -385,7 +385,7 @@ namespace CYBEZA.Web
                 {
                     taldavelUrl = taldavelUrl + ":16311";
                 }
-                taldavelUrl = "https://" + taldavelUrl + "/taldavelConsole/rest/auth/user";
+                taldavelUrl = taldavelUrl + "/taldavelConsole/rest/auth/user";
             }
             HttpStatusCode logonStatus = HttpStatusCode.Unused;
 
