@@ -16,6 +16,17 @@ namespace Tests
     /// </summary>
     static class Home
     {
+        /// <summary>
+        /// Reads the provider table from the test config before System.Web's configuration takes
+        /// over, and gives the domain the application paths that System.Web's cache reads.
+        /// </summary>
+        static Home()
+        {
+            System.Data.Common.DbProviderFactories.GetFactoryClasses();
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+        }
+
         public static string Path(params string[] parts)
         {
             return System.IO.Path.Combine(Environment.GetEnvironmentVariable("TALDAVEL_HOME"), System.IO.Path.Combine(parts));
@@ -27,13 +38,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// Changes a setting in the database and makes the running site reload its settings.
+        /// Changes a setting in the database and restarts the running site, which then reloads
+        /// its settings.
         /// </summary>
         public static void SetSiteSetting(Action<CYBEZA.Common.ConfigurationSettings> change)
         {
             change(new CYBEZA.Common.ConfigurationSettings());
-            File.SetLastWriteTime(Path("config", "registry.xml"), DateTime.Now);
-            System.Threading.Thread.Sleep(1500);
+            File.SetLastWriteTime(Path("..", "site", "Web.config"), DateTime.Now);
+            System.Threading.Thread.Sleep(2000);
         }
     }
 
