@@ -14,6 +14,7 @@ trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
 stubs/taldavel-server/start.sh > /tmp/taldavel-server.log 2>&1 &
 NO_BUILD=1 PORT=8080 ./start.sh > /tmp/cybeza-site.log 2>&1 &
 NO_BUILD=1 PORT=8090 TALDAVEL_HOME=$NOREG_HOME ./start.sh > /tmp/cybeza-noreg.log 2>&1 &
+until curl -sk -o /dev/null https://localhost:16311/; do sleep 1; done
 for port in 8080 8090; do
     for i in $(seq 120); do
         [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:$port/login.aspx)" = 200 ] && break

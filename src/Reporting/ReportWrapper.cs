@@ -635,7 +635,7 @@ namespace CYBEZA.Reporting
                     XmlNode promptNode = node.SelectSingleNode("default:Prompt", nsmgr);
                     rpi.Prompt = promptNode != null ? promptNode.InnerText : "";
 
-                    XmlNode defaultValueNode = node.SelectSingleNode("default:DefaultValue/default:Values", nsmgr);
+                    XmlNode defaultValueNode = node.SelectSingleNode("default:DefaultValue/default:Values", nsmgr) ?? node.SelectSingleNode("default:DefaultValue[default:DataSetReference]", nsmgr);
                     if (defaultValueNode != null && defaultValueNode.HasChildNodes)
                     {
                         // DataSetReference defaults take every row's value field from the
