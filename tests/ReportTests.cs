@@ -66,6 +66,7 @@ namespace Tests
             string link = Regex.Match(usage, "<a class=\"drillthrough-link\" href=\"([^\"]*)\"").Groups[1].Value;
             browser.Get(System.Net.WebUtility.HtmlDecode(link).TrimStart('/'));
             Assert.Contains("<h1 class=\"report-title\">ClientDetail</h1>", browser.Html);
+            Assert.Contains(">" + CYBEZA.Messages.WebLabels.BackButtonToolTip + "</a>", browser.Html);
             Assert.Contains("<td>CD01</td><td>Cedar plc</td>", browser.Html);
 
             browser.Get("report.aspx?report=ClientUsage");

@@ -7,7 +7,6 @@ using System.Data;
 using System.IO;
 using System.Text;
 using System.Web;
-using System.Web.Compilation;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -15,7 +14,7 @@ namespace Microsoft.Reporting.WebForms
 {
     /// <summary>
     /// Renders a LocalReport as plain HTML: a toolbar, the display name, one table per data set (drill-through
-    /// links in extra cells) and subreports. Paging, zoom, find, export and the document map are not implemented.
+    /// links in extra cells) and subreports. Paging, zoom, find, export controls and the document map are not implemented.
     /// </summary>
     public class ReportViewer : WebControl
     {
@@ -63,20 +62,6 @@ namespace Microsoft.Reporting.WebForms
         public bool AsyncRendering { get; set; }
         public string HyperlinkTarget { get; set; }
         public IDictionary<string, string> InteractiveDeviceInfos { get { return interactiveDeviceInfos; } }
-
-        /// <summary>
-        /// Outside an ASP.NET host (a console test) Mono cannot read the pages configuration that the
-        /// inherited ClientIDMode needs, so the id is then derived from UniqueID.
-        /// </summary>
-        public override string ClientID
-        {
-            get
-            {
-                if (System.Web.Hosting.HostingEnvironment.IsHosted || ClientIDMode != ClientIDMode.Inherit) return base.ClientID;
-                string uniqueID = UniqueID;
-                return uniqueID == null ? null : uniqueID.Replace(IdSeparator, '_');
-            }
-        }
 
         protected virtual void OnDrillthrough(DrillthroughEventArgs e)
         {
@@ -194,26 +179,8 @@ namespace Microsoft.Reporting.WebForms
                     Attr(PageUrl(false, null)), Attr(text.BackButtonToolTip), Html(text.BackButtonToolTip));
             }
             w.Write("<span class=\"report-page\">1 {0} 1</span> ", Html(text.PageOf));
-            if (ShowFindControls)
-            {
-                w.Write("<span class=\"report-find\"><input type=\"text\" class=\"report-find-text\" /> " +
-                    "<button type=\"button\" class=\"report-find-button\">{0}</button></span> ", Html(text.FindButtonText));
-            }
-            if (ShowExportControls)
-            {
-                w.Write("<span class=\"report-export\"><select class=\"report-export-format\"><option value=\"PDF\">PDF</option>" +
-                    "<option value=\"EXCEL\">Excel</option></select> <button type=\"button\" class=\"report-export-button\">{0}</button></span> ",
-                    Html(text.ExportButtonText));
-            }
-            if (ShowZoomControl)
-            {
-                w.Write("<select class=\"report-zoom\" title=\"{0}\"><option value=\"100\" selected=\"selected\">100%</option></select> ",
-                    Attr(text.ZoomControlToolTip));
-            }
-            w.Write("<a class=\"report-refresh\" href=\"{0}\" title=\"{1}\">{2}</a> ",
+            w.Write("<a class=\"report-refresh\" href=\"{0}\" title=\"{1}\">{2}</a>",
                 Attr(PageUrl(true, null)), Attr(text.RefreshButtonToolTip), Html(text.RefreshButtonToolTip));
-            w.Write("<a class=\"report-print\" href=\"javascript:window.print()\" title=\"{0}\">{1}</a>",
-                Attr(text.PrintButtonToolTip), Html(text.PrintButtonToolTip));
             w.Write("</div>");
         }
 
@@ -320,44 +287,9 @@ namespace Microsoft.Reporting.WebForms
 
         private static IReportViewerMessages LoadMessages()
         {
-            string typeName = AppSetting(MessagesAppSettingKey);
-            if (string.IsNullOrWhiteSpace(typeName)) return null;
-            typeName = typeName.Trim();
-            Type type = Type.GetType(typeName, false);
-            if (type == null)
-            {
-                try { type = BuildManager.GetType(typeName, false); }
-                catch (Exception) { type = null; } // no hosted ASP.NET application
-            }
-            if (type == null)
-            {
-                foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    type = assembly.GetType(typeName, false);
-                    if (type != null) break;
-                }
-            }
-            IReportViewerMessages result = type == null ? null : Activator.CreateInstance(type) as IReportViewerMessages;
-            if (result == null)
-            {
-                System.Diagnostics.Trace.TraceWarning("ReportViewerMessages type '{0}' was not found or does not implement IReportViewerMessages.", typeName);
-            }
-            return result;
-        }
-
-        private static string AppSetting(string key)
-        {
-            try
-            {
-                return ConfigurationManager.AppSettings[key];
-            }
-            catch (Exception) when (!System.Web.Hosting.HostingEnvironment.IsHosted)
-            {
-                // Mono routes AppSettings to the web configuration once HttpContext.Current is set, which fails
-                // without an ASP.NET host (a console test); read the program's own configuration file instead.
-                KeyValueConfigurationElement setting = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key];
-                return setting == null ? null : setting.Value;
-            }
+            string typeName = ConfigurationManager.AppSettings[MessagesAppSettingKey];
+            Type type = string.IsNullOrEmpty(typeName) ? null : Type.GetType(typeName, false);
+            return type == null ? null : Activator.CreateInstance(type) as IReportViewerMessages;
         }
 
         private static string Html(string text) { return HttpUtility.HtmlEncode(text ?? string.Empty); }

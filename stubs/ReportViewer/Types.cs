@@ -14,15 +14,16 @@ namespace Microsoft.Reporting.WebForms
     {
         private readonly StringCollection values = new StringCollection();
 
-        public ReportParameter() { }
-
-        public ReportParameter(string name) { Name = name; }
-
-        public ReportParameter(string name, string value) : this(name) { values.Add(value); }
-
-        public ReportParameter(string name, string[] values) : this(name)
+        public ReportParameter(string name, string value)
         {
-            if (values != null) this.values.AddRange(values);
+            Name = name;
+            values.Add(value);
+        }
+
+        public ReportParameter(string name, string[] values)
+        {
+            Name = name;
+            this.values.AddRange(values);
         }
 
         public string Name { get; set; }
@@ -50,10 +51,6 @@ namespace Microsoft.Reporting.WebForms
     /// <summary>Data for one data set of a report; Value is a System.Data.DataTable (null means no rows).</summary>
     public class ReportDataSource
     {
-        public ReportDataSource() { }
-
-        public ReportDataSource(string name) { Name = name; }
-
         public ReportDataSource(string name, object value) { Name = name; Value = value; }
 
         public string Name { get; set; }
@@ -77,20 +74,8 @@ namespace Microsoft.Reporting.WebForms
         }
     }
 
-    public enum Severity { Warning, Error }
-
     public class Warning
     {
-        public Warning(string code, string message, string objectName, string objectType, Severity severity)
-        {
-            Code = code; Message = message; ObjectName = objectName; ObjectType = objectType; Severity = severity;
-        }
-
-        public string Code { get; private set; }
-        public string Message { get; private set; }
-        public string ObjectName { get; private set; }
-        public string ObjectType { get; private set; }
-        public Severity Severity { get; private set; }
     }
 
     public class ReportErrorEventArgs : EventArgs
@@ -158,22 +143,14 @@ namespace Microsoft.Reporting.WebForms
     public interface IReportViewerMessages
     {
         string BackButtonToolTip { get; }
-        string ExportButtonText { get; }
-        string FindButtonText { get; }
         string PageOf { get; }
-        string PrintButtonToolTip { get; }
         string RefreshButtonToolTip { get; }
-        string ZoomControlToolTip { get; }
     }
 
     internal sealed class DefaultReportViewerMessages : IReportViewerMessages
     {
         public string BackButtonToolTip { get { return "Back to Parent Report"; } }
-        public string ExportButtonText { get { return "Export"; } }
-        public string FindButtonText { get { return "Find"; } }
         public string PageOf { get { return "of"; } }
-        public string PrintButtonToolTip { get { return "Print"; } }
         public string RefreshButtonToolTip { get { return "Refresh"; } }
-        public string ZoomControlToolTip { get { return "Zoom"; } }
     }
 }
