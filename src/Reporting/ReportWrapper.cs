@@ -635,6 +635,8 @@ namespace CYBEZA.Reporting
                     XmlNode promptNode = node.SelectSingleNode("default:Prompt", nsmgr);
                     rpi.Prompt = promptNode != null ? promptNode.InnerText : "";
 
+                    // A DataSetReference stands directly under DefaultValue; the Values that Publish
+                    // writes beside it take precedence.
                     XmlNode defaultValueNode = node.SelectSingleNode("default:DefaultValue/default:Values", nsmgr) ?? node.SelectSingleNode("default:DefaultValue[default:DataSetReference]", nsmgr);
                     if (defaultValueNode != null && defaultValueNode.HasChildNodes)
                     {
