@@ -95,6 +95,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ReportErrorIsLoggedAndShown()
+        {
+            string folder = new ConfigurationSettings().LocationCustomReports;
+            Directory.CreateDirectory(folder);
+            string definition = File.ReadAllText(Home.Path("Reports", "ClientUsage.rdl")).Replace("=Fields!AccountCode.Value</Value>\n", "=Fields!NoSuchField.Value</Value>\n");
+            File.WriteAllText(Path.Combine(folder, "Broken.rdl"), definition);
+            try
+            {
+                Browser browser = new Browser();
+                browser.LogOn("admin", "secret");
+                browser.Get("report.aspx?report=Broken");
+                browser.Post(new Dictionary<string, string> { { "ctl00$main$AccountCode$list", "AB01" }, { "ctl00$main$view", "View report" } });
+
+                Assert.Contains("<div class=\"report-error\"><div>The expression &#39;=Fields!NoSuchField.Value&#39;", browser.Html);
+                Assert.Contains(CYBEZA.Messages.SharedMessages.REPORT_DATASET_TOO_LARGE, File.ReadAllText(Home.Path("logs", "server", "message_net0.log")));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(folder, "Broken.rdl"));
+            }
+        }
+
+        [Fact]
         public void PublishedDefinitionReopensWithoutTheDatabase()
         {
             ReportViewerManager manager = new ReportViewerManager();
