@@ -45,7 +45,7 @@ namespace Tests
         {
             change(new CYBEZA.Common.ConfigurationSettings());
             File.SetLastWriteTime(Path("..", "site", "Web.config"), DateTime.Now);
-            System.Threading.Thread.Sleep(2000);
+            System.Threading.Thread.Sleep(3000);
         }
     }
 
