@@ -66,7 +66,6 @@ namespace CYBEZA.Data
             {
                 adapter.SelectCommand = command;
                 adapter.Fill(table);
-                command.Parameters.Clear();
             }
             return table;
         }
@@ -81,9 +80,7 @@ namespace CYBEZA.Data
             using (DbConnection connection = OpenConnection())
             using (DbCommand command = CreateCommand(connection, sql, CommandType.Text, parameters))
             {
-                object result = command.ExecuteScalar();
-                command.Parameters.Clear();
-                return result == DBNull.Value ? null : result;
+                return command.ExecuteScalar();
             }
         }
 
@@ -92,9 +89,7 @@ namespace CYBEZA.Data
             using (DbConnection connection = OpenConnection())
             using (DbCommand command = CreateCommand(connection, sql, CommandType.Text, parameters))
             {
-                int result = command.ExecuteNonQuery();
-                command.Parameters.Clear();
-                return result;
+                return command.ExecuteNonQuery();
             }
         }
 

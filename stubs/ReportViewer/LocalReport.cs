@@ -28,7 +28,6 @@ namespace Microsoft.Reporting.WebForms
     /// </summary>
     public class LocalReport : Report
     {
-        private const int MaxSubreportDepth = 20;
         private static readonly Regex FieldExpression = new Regex(@"^=\s*Fields!(\w+)\.Value\s*$", RegexOptions.IgnoreCase);
         private static readonly Regex ParameterExpression = new Regex(@"^=\s*Parameters!(\w+)\.Value\s*$", RegexOptions.IgnoreCase);
 
@@ -36,7 +35,6 @@ namespace Microsoft.Reporting.WebForms
         private readonly Dictionary<string, XDocument> subreportDefinitions = new Dictionary<string, XDocument>(StringComparer.OrdinalIgnoreCase);
         private readonly List<ReportParameter> parameters = new List<ReportParameter>();
         private readonly List<ReportParameter> originalParametersToDrillthrough = new List<ReportParameter>();
-        private readonly List<string> trustedCodeModules = new List<string>();
         private XDocument definition;
 
         public event SubreportProcessingEventHandler SubreportProcessing;
@@ -50,21 +48,17 @@ namespace Microsoft.Reporting.WebForms
         /// <summary>The parameters a drill-through passed to this report; the viewer fills it before raising Drillthrough.</summary>
         public IList<ReportParameter> OriginalParametersToDrillthrough { get { return originalParametersToDrillthrough; } }
 
-        /// <summary>Recorded only; reports always run in the current AppDomain here.</summary>
-        internal Evidence ExecutionEvidence { get; private set; }
+        /// <summary>Reports always run in the current AppDomain here.</summary>
+        public void ExecuteReportInCurrentAppDomain(Evidence reportEvidence) { }
 
-        internal IList<string> TrustedCodeModules { get { return trustedCodeModules.AsReadOnly(); } }
+        public void AddTrustedCodeModuleInCurrentAppDomain(string assemblyName) { }
 
-        public void ExecuteReportInCurrentAppDomain(Evidence reportEvidence) { ExecutionEvidence = reportEvidence; }
-
-        public void AddTrustedCodeModuleInCurrentAppDomain(string assemblyName) { trustedCodeModules.Add(assemblyName); }
-
-        public void LoadReportDefinition(Stream report) { definition = ReadDefinition(XDocument.Load(report)); }
+        public void LoadReportDefinition(Stream report) { definition = XDocument.Load(report); }
 
         /// <summary>Registers the definition used for every Subreport whose ReportName is reportName (case-insensitive).</summary>
         public void LoadSubreportDefinition(string reportName, Stream report)
         {
-            subreportDefinitions[reportName] = ReadDefinition(XDocument.Load(report));
+            subreportDefinitions[reportName] = XDocument.Load(report);
         }
 
         /// <summary>Replaces the value of each given parameter (matched by name, case-insensitive).</summary>
@@ -112,8 +106,6 @@ namespace Microsoft.Reporting.WebForms
 
         // ---- processing shared by Render and the viewer's HTML ----
 
-        internal bool HasDefinition { get { return definition != null; } }
-
         internal ProcessedReport Process()
         {
             if (definition == null)
@@ -123,15 +115,15 @@ namespace Microsoft.Reporting.WebForms
             Dictionary<string, ReportParameter> values = new Dictionary<string, ReportParameter>(StringComparer.OrdinalIgnoreCase);
             foreach (ReportParameter p in originalParametersToDrillthrough) values[p.Name] = p;
             foreach (ReportParameter p in parameters) values[p.Name] = p;
-            return ProcessDefinition(definition.Root, DisplayName, values, dataSources, 0);
+            return ProcessDefinition(definition.Root, DisplayName, values, dataSources);
         }
 
         private ProcessedReport ProcessDefinition(XElement root, string title, IDictionary<string, ReportParameter> values,
-            ReportDataSourceCollection sources, int depth)
+            ReportDataSourceCollection sources)
         {
             ProcessedReport result = new ProcessedReport(title);
             List<string> dataSetNames = DataSetNames(root).ToList();
-            List<DrillSpec> drills = FindDrillthroughs(root, dataSetNames);
+            List<DrillSpec> drills = FindDrillthroughs(root);
             foreach (string name in dataSetNames)
             {
                 ProcessedDataSet dataSet = new ProcessedDataSet(name, TableOf(sources, name));
@@ -155,10 +147,6 @@ namespace Microsoft.Reporting.WebForms
                 {
                     throw new InvalidOperationException(string.Format("The definition of the subreport '{0}' has not been loaded.", reportName));
                 }
-                if (depth >= MaxSubreportDepth)
-                {
-                    throw new InvalidOperationException(string.Format("Subreport '{0}' is nested more than {1} levels deep.", reportName, MaxSubreportDepth));
-                }
                 List<ReportParameterInfo> infos = new List<ReportParameterInfo>();
                 Dictionary<string, ReportParameter> subValues = new Dictionary<string, ReportParameter>(StringComparer.OrdinalIgnoreCase);
                 foreach (XElement parameter in Children(Child(subreport, "Parameters"), "Parameter"))
@@ -170,7 +158,7 @@ namespace Microsoft.Reporting.WebForms
                 }
                 SubreportProcessingEventArgs args = new SubreportProcessingEventArgs(reportName, infos, DataSetNames(subDefinition.Root).ToList());
                 OnSubreportProcessing(args);
-                result.Subreports.Add(ProcessDefinition(subDefinition.Root, reportName, subValues, args.DataSources, depth + 1));
+                result.Subreports.Add(ProcessDefinition(subDefinition.Root, reportName, subValues, args.DataSources));
             }
             return result;
         }
@@ -181,18 +169,14 @@ namespace Microsoft.Reporting.WebForms
             if (handler != null) handler(this, e);
         }
 
-        private static List<DrillSpec> FindDrillthroughs(XElement root, List<string> dataSetNames)
+        private static List<DrillSpec> FindDrillthroughs(XElement root)
         {
             List<DrillSpec> drills = new List<DrillSpec>();
             foreach (XElement drill in Descendants(root, "Drillthrough"))
             {
-                // The nearest data region bound to a data set; a region without DataSetName may use the only data set.
-                XElement region = drill.Ancestors().FirstOrDefault(a => IsDataRegion(a) && ChildValue(a, "DataSetName") != null)
-                    ?? drill.Ancestors().FirstOrDefault(IsDataRegion);
-                if (region == null) continue;
-                string dataSetName = ChildValue(region, "DataSetName");
-                if (dataSetName == null && dataSetNames.Count == 1) dataSetName = dataSetNames[0];
-                if (dataSetName != null) drills.Add(new DrillSpec(drill, dataSetName));
+                // The nearest data region bound to a data set.
+                XElement region = drill.Ancestors().FirstOrDefault(a => IsDataRegion(a) && ChildValue(a, "DataSetName") != null);
+                if (region != null) drills.Add(new DrillSpec(drill, ChildValue(region, "DataSetName")));
             }
             return drills;
         }
@@ -201,15 +185,6 @@ namespace Microsoft.Reporting.WebForms
         {
             string name = element.Name.LocalName;
             return name == "Table" || name == "Tablix" || name == "List" || name == "Matrix";
-        }
-
-        private static XDocument ReadDefinition(XDocument document)
-        {
-            if (document.Root == null || document.Root.Name.LocalName != "Report")
-            {
-                throw new InvalidOperationException("The report definition is not valid: its root element must be <Report>.");
-            }
-            return document;
         }
 
         private static DataTable TableOf(ReportDataSourceCollection sources, string name)
@@ -344,7 +319,6 @@ namespace Microsoft.Reporting.WebForms
                 ReportNameExpression = ChildValue(drill, "ReportName") ?? string.Empty;
                 foreach (XElement parameter in Children(Child(drill, "Parameters"), "Parameter"))
                 {
-                    if (string.Equals(ChildValue(parameter, "Omit"), "true", StringComparison.OrdinalIgnoreCase)) continue;
                     parameters.Add(new KeyValuePair<string, string>((string)parameter.Attribute("Name"), ChildValue(parameter, "Value")));
                 }
                 // The link shows the value of the textbox holding the action (not values inside the action itself).

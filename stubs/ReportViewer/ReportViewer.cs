@@ -126,10 +126,6 @@ namespace Microsoft.Reporting.WebForms
             processed = true;
             try
             {
-                if (ProcessingMode != ProcessingMode.Local)
-                {
-                    throw new NotSupportedException("Only local processing is supported by this report viewer.");
-                }
                 LocalReport report = localReport;
                 HttpRequest request = CurrentRequest();
                 string target = request == null ? null : request.QueryString[DrillthroughQueryKey];
@@ -258,21 +254,9 @@ namespace Microsoft.Reporting.WebForms
             return url.ToString();
         }
 
-        private HttpRequest CurrentRequest()
+        private static HttpRequest CurrentRequest()
         {
-            try
-            {
-                if (Page != null) return Page.Request;
-            }
-            catch (HttpException) { }
-            try
-            {
-                return HttpContext.Current == null ? null : HttpContext.Current.Request;
-            }
-            catch (HttpException)
-            {
-                return null;
-            }
+            return HttpContext.Current == null ? null : HttpContext.Current.Request;
         }
 
         /// <summary>Toolbar captions from the type named in appSettings "ReportViewerMessages", else English.</summary>
