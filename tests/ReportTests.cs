@@ -144,19 +144,28 @@ namespace Tests
         }
 
         [Fact]
-        public void GraphParameterTogglesThePageBreak()
+        public void GraphParameterTogglesThePageBreakOnThePage()
         {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rdl");
-            File.Copy(Home.Path("Reports", "ClientUsage.rdl"), path);
-            ReportWrapper wrapper = new ReportWrapper(path);
+            string folder = new ConfigurationSettings().LocationCustomReports;
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "GraphCopy.rdl");
+            File.Copy(Home.Path("Reports", "ClientUsage.rdl"), path, true);
+            try
+            {
+                Browser browser = new Browser();
+                browser.LogOn("admin", "secret");
+                browser.Get("report.aspx?report=GraphCopy");
+                Assert.Contains("<option selected=\"selected\" value=\"N\">", browser.Html);
+                browser.Post(new Dictionary<string, string> { { "ctl00$main$Graph$list", "Y" }, { "ctl00$main$view", "View report" } });
+                Assert.Contains("<PageBreakAtStart>True</PageBreakAtStart>", File.ReadAllText(path));
 
-            wrapper.GetReportParameterInfo("Graph").Value = "Y";
-            wrapper.ProcessReportUpdates();
-            Assert.Contains("<PageBreakAtStart>True</PageBreakAtStart>", File.ReadAllText(path));
-
-            wrapper.GetReportParameterInfo("Graph").Value = "N";
-            wrapper.ProcessReportUpdates();
-            Assert.DoesNotContain("PageBreakAtStart", File.ReadAllText(path));
+                browser.Post(new Dictionary<string, string> { { "ctl00$main$Graph$list", "N" }, { "ctl00$main$view", "View report" } });
+                Assert.DoesNotContain("PageBreakAtStart", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
