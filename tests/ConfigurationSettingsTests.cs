@@ -27,7 +27,10 @@ namespace Tests
         [Fact]
         public void ReportFoldersAreUnderTheInstallPath()
         {
-            Assert.Equal(Configuration.InstallPath + "Reports", new ConfigurationSettings().LocationStandardReports);
+            ConfigurationSettings settings = new ConfigurationSettings();
+            Assert.Equal(Configuration.InstallPath + "Reports", settings.LocationStandardReports);
+            Assert.Equal(Configuration.InstallPath + "Reports\\Custom", settings.LocationCustomReports);
+            Assert.Equal(Configuration.InstallPath + "Reports\\Saved", settings.LocationSavedReports);
         }
 
         [Fact]

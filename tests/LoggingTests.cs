@@ -47,13 +47,35 @@ namespace Tests
         {
             StringWriter writer = new StringWriter();
             TextWriterLogger logger = new TextWriterLogger(writer);
-            logger.LogLevelThreshold = Level.FINE;
+            logger.LogLevelThreshold = Level.WARNING;
 
-            logger.Log(Level.WARNING, "Class", "Method", "below threshold");
-            logger.Trace(Level.FINE, TraceType.ENTER, "Class", "Method", "at threshold");
+            logger.Log(Level.INFO, "Class", "Method", "info below threshold");
+            logger.Trace(Level.FINE, TraceType.ENTER, "Class", "Method", "detail below threshold");
+            logger.Log(Level.ERROR, "Class", "Method", "above threshold");
 
             Assert.DoesNotContain("below threshold", writer.ToString());
-            Assert.Contains("FINE: ENTER ==>at threshold", writer.ToString());
+            Assert.Contains("ERROR: above threshold", writer.ToString());
+        }
+
+        [Fact]
+        public void RelativeLogFileKeepsItsStream()
+        {
+            string fileName = "cybeza-relative-" + Guid.NewGuid().ToString("N") + ".log";
+            string storeKey = typeof(FileLogger).FullName + ".FileStream";
+            FileLogger logger = new FileLogger(fileName);
+            try
+            {
+                logger.Log(Level.ERROR, "Class", "Method", "first");
+                object stream = AppDomain.CurrentDomain.GetData(storeKey);
+                logger.Log(Level.ERROR, "Class", "Method", "second");
+
+                Assert.Same(stream, AppDomain.CurrentDomain.GetData(storeKey));
+            }
+            finally
+            {
+                logger.Dispose();
+                File.Delete(fileName);
+            }
         }
     }
 }

@@ -167,5 +167,66 @@ namespace Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void NestedSubReportGetsItsDataSourcesOnce()
+        {
+            string folder = new ConfigurationSettings().LocationCustomReports;
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "Nested.rdl");
+            File.WriteAllText(path, File.ReadAllText(Home.Path("Reports", "ClientUsage.rdl")).Replace(
+                "<Subreport Name=\"ClientDetailSubreport\">\n        <ReportName>ClientDetail</ReportName>",
+                "<Subreport Name=\"ClientDetailSubreport\">\n        <ReportName>ClientUsage</ReportName>"));
+            try
+            {
+                ReportViewerManager manager = new ReportViewerManager();
+                List<Microsoft.Reporting.WebForms.SubreportProcessingEventArgs> events = new List<Microsoft.Reporting.WebForms.SubreportProcessingEventArgs>();
+                manager.Viewer.LocalReport.SubreportProcessing += (sender, e) => events.Add(e);
+                manager.LoadReport(OpenSample("Nested"));
+                string mimeType, encoding, extension;
+                manager.RenderReport("PDF", out mimeType, out encoding, out extension);
+
+                Assert.Equal(new[] { "ClientUsage", "ClientDetail" }, events.Select(e => e.ReportPath));
+                Assert.All(events, e => Assert.Equal(e.DataSourceNames.Count, e.DataSources.Count));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ReportOpenedByRelativePathIsUpdatedInPlace()
+        {
+            string name = "LanguageCopy.rdl";
+            File.WriteAllText(name, File.ReadAllText(Home.Path("Reports", "ClientUsage.rdl")).Replace("=User!Language", "en-US"));
+            try
+            {
+                new ReportWrapper(name);
+
+                Assert.Contains("<Language>=User!Language</Language>", File.ReadAllText(name));
+                Assert.False(File.Exists(Home.Path("Reports", name)));
+            }
+            finally
+            {
+                File.Delete(name);
+                File.Delete(Home.Path("Reports", name));
+            }
+        }
+
+        class ValueOnlyControl : ReportParameterControlDefault
+        {
+            public string Value { get { return "AB01"; } }
+        }
+
+        [Fact]
+        public void MultiValueParameterTakesTheValueOfAControlWithoutValues()
+        {
+            ValueOnlyControl control = new ValueOnlyControl();
+            control.ParameterInfo = new ReportParameterInfo { Name = "AccountCode", MultiValue = true };
+            control.SetValues();
+
+            Assert.Equal(new[] { "AB01" }, control.ParameterInfo.Values);
+        }
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Net;
 using CYBEZA.Data;
 using CYBEZA.Web;
@@ -39,6 +41,19 @@ namespace Tests
         {
             Assert.False(User.Logon("admin", "wrong").IsAuthenticated);
             Assert.False(User.Logon("legacy", "wrong").IsAuthenticated);
+
+            // A second group with a default account structure gives the user a second row.
+            DbHelper helper = new DbHelper();
+            helper.ExecuteNonQuery("INSERT INTO CIMSUserToUserGroup (UserID, GroupID) VALUES ('admin', 'USERS')", new List<DbParameter>());
+            try
+            {
+                Assert.False(User.Logon("admin", "wrong").IsAuthenticated);
+                Assert.True(User.Logon("admin", "secret").IsAuthenticated);
+            }
+            finally
+            {
+                helper.ExecuteNonQuery("DELETE FROM CIMSUserToUserGroup WHERE UserID = 'admin' AND GroupID = 'USERS'", new List<DbParameter>());
+            }
         }
 
         [Fact]

@@ -93,9 +93,9 @@ namespace CYBEZA.Common
                     HttpContext.Current.Trace.Write(outputMsg);
                 }
             }
-            // ERROR, INFO and VERBOSE are logged even when the logger reports the level as
-            // disabled. Other levels are logged only when enabled.
-            if (logger.IsEnabled(level) || level == Level.ERROR || level == Level.INFO || level == Level.VERBOSE)
+            // ERROR is logged even when the logger reports the level as disabled. Other levels are
+            // logged only when enabled.
+            if (logger.IsEnabled(level) || level == Level.ERROR)
             {
                 logger.Trace(type, level, sourceClass, sourceMethod, outputMsg);
             }

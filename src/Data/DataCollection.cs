@@ -312,8 +312,9 @@ AND UPPER(RTRIM(CIMSUser.UserID)) = @userId";
             parameters.Add( helper.CreateParameter( "@userId", DbType.String, userId.Normalize().ToUpperInvariant() ) );
 
             DataTable userTable = helper.GetDataTable(sql, parameters);
-            // Validate password
-            if (userTable.Rows.Count == 1)
+            // Validate password; a user in several groups with a default account structure has a
+            // row for each, all with the same password.
+            if (userTable.Rows.Count > 0)
             {
                 DataRow row = userTable.Rows[0];
                 if (userTable.Columns.Contains("PASSWORDHASH"))
@@ -823,6 +824,10 @@ WHERE year = @year AND PERIOD = @period order by Period
         public static DataTable SelectPeriods(DateTime date, int periodsBefore, int periodsAfter)
         {
             DataTable currentPeriod = GetPeriod(date);
+            if (currentPeriod.Rows.Count == 0)
+            {
+                return currentPeriod;
+            }
             int currentYear = Convert.ToInt32(currentPeriod.Rows[0]["year".ToUpperInvariant()]);
             int currentPeriodNum = Convert.ToInt32(currentPeriod.Rows[0]["period".ToUpperInvariant()]);
 
@@ -1042,7 +1047,8 @@ SELECT * FROM CIMSReport WHERE len(RTrim(ReportTemplateFile)) > 0 AND RTrim(User
             int reportId = Convert.ToInt32( helper.ExecuteScalar("SELECT ReportID FROM CIMSReport WHERE UPPER(ReportName) = @ReportName", nameParameters));
             if (reportId == 0)
             {
-                reportId = Convert.ToInt32(helper.ExecuteScalar("SELECT MAX(ReportID) + 1 FROM CIMSReport"));
+                object nextId = helper.ExecuteScalar("SELECT MAX(ReportID) + 1 FROM CIMSReport");
+                reportId = nextId == DBNull.Value ? 1 : Convert.ToInt32(nextId);
             }
             else
             {
@@ -1385,7 +1391,7 @@ WHERE year = @year order by Period
             parameters.Add(helper.CreateParameter("@year", System.Data.DbType.Int32, DateTime.Today.Year));
 
             DataTable currentYear = helper.GetDataTable(sql, parameters);
-            if ((DateTime)currentYear.Rows[currentYear.Rows.Count - 1]["PeriodEndDate".ToUpperInvariant()] < DateTime.Today)
+            if (currentYear.Rows.Count > 0 && (DateTime)currentYear.Rows[currentYear.Rows.Count - 1]["PeriodEndDate".ToUpperInvariant()] < DateTime.Today)
             {
                 return DateTime.Today.Year + 1;
             }

@@ -62,13 +62,18 @@ namespace CYBEZA.Logging
             FileStream lastFS = AppDomain.CurrentDomain.GetData(STORE_KEY) as FileStream;
 
             // A closed stream reports CanWrite false, so after Dispose, or when this logger names
-            // another file, a new stream replaces the cached one.
-            if ((lastFS != null) && lastFS.CanWrite && (lastFS.Name.Equals(this.FileName)))
+            // another file, a new stream replaces the cached one, which is closed. The stream's
+            // name is a full path.
+            if ((lastFS != null) && lastFS.CanWrite && (lastFS.Name.Equals(Path.GetFullPath(this.FileName))))
             {
                 fs = lastFS;
             }
             else
             {
+                if (lastFS != null)
+                {
+                    lastFS.Close();
+                }
                 // Append creates a missing file and writes at its end; ReadWrite sharing lets
                 // others read and write the file while it is open.
                 fs = new FileStream(this.FileName,
@@ -183,8 +188,8 @@ namespace CYBEZA.Logging
                 if (disposing)
                 {
                     // This closes the domain-wide stream for every logger sharing it, and the next
-                    // write opens a fresh one. If the cached stream belongs to another file, one
-                    // is opened here only to be closed.
+                    // write opens a fresh one. If the cached stream belongs to another file, that
+                    // one is closed and this file's is opened here only to be closed.
                     this.GetFileStream().Close();
                 }
 

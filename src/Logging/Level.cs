@@ -5,12 +5,12 @@ namespace CYBEZA.Logging
     /// </summary>
     public enum Level
     {
-        INFO = 1,
-        WARNING = 2,
-        FINEST = 3,
-        FINER = 4,
-        FINE = 5,
-        VERBOSE = 6,
+        INFO = 5,
+        WARNING = 6,
+        FINEST = 2,
+        FINER = 3,
+        FINE = 4,
+        VERBOSE = 1,
         ERROR = 7,
     }
 }

@@ -199,7 +199,7 @@ namespace CYBEZA.Logging
 
         public Boolean IsEnabled(Level level)
         {
-            return (messageLogger.Enabled && messageLogger.LogLevelThreshold >= level) || (traceLogger.Enabled && traceLogger.LogLevelThreshold >= level);
+            return (messageLogger.Enabled && level >= messageLogger.LogLevelThreshold) || (traceLogger.Enabled && level >= traceLogger.LogLevelThreshold);
         }
 
         public string GetMessage(string bundel, string key)

@@ -132,30 +132,31 @@ namespace CYBEZA.Modules
                 else
                 {
                     String authSource = config.AuthenticationSource;
+                    String authName = config.AuthenticationName;
                     if (authSource.Equals("Header", StringComparison.InvariantCultureIgnoreCase) &&
-                        request.Headers[authSource] != null && request.Headers[authSource] != "")
+                        request.Headers[authName] != null && request.Headers[authName] != "")
                     {
-                        userName = request.Headers[authSource].Trim();
+                        userName = request.Headers[authName].Trim();
                     }
                     else if (authSource.Equals("Cookie", StringComparison.InvariantCultureIgnoreCase) &&
-                        request.Cookies[authSource] != null && request.Cookies[authSource].Value != "")
+                        request.Cookies[authName] != null && request.Cookies[authName].Value != "")
                     {
-                        userName = request.Cookies[authSource].Value.Trim();
+                        userName = request.Cookies[authName].Value.Trim();
                     }
                     else if (authSource.Equals("Form", StringComparison.InvariantCultureIgnoreCase) &&
-                        request.Form[authSource] != null && request.Form[authSource] != "")
+                        request.Form[authName] != null && request.Form[authName] != "")
                     {
-                        userName = request.Form[authSource].Trim();
+                        userName = request.Form[authName].Trim();
                     }
                     else if (authSource.Equals("URL", StringComparison.InvariantCultureIgnoreCase) &&
-                        request.QueryString[authSource] != null && request.QueryString[authSource] != "")
+                        request.QueryString[authName] != null && request.QueryString[authName] != "")
                     {
-                        userName = request.QueryString[authSource].Trim();
+                        userName = request.QueryString[authName].Trim();
                     }
                     else if (authSource.Equals("ServerVariables", StringComparison.InvariantCultureIgnoreCase) &&
-                        request.ServerVariables[authSource] != null && request.ServerVariables[authSource] != "")
+                        request.ServerVariables[authName] != null && request.ServerVariables[authName] != "")
                     {
-                        userName = request.ServerVariables[authSource].Trim();
+                        userName = request.ServerVariables[authName].Trim();
                     }
                 }
                 user = User.Logon(userName);
@@ -249,7 +250,8 @@ namespace CYBEZA.Modules
                     response.Redirect(request.Url.AbsoluteUri.Replace("http://", "https://"), true);
                     return;
                 }
-                else if (request.IsSecureConnection && !request.FilePath.EndsWith("login.aspx", StringComparison.InvariantCultureIgnoreCase))
+                else if (request.IsSecureConnection && request.Cookies[FormsAuthentication.FormsCookieName] == null &&
+                    !request.FilePath.EndsWith("login.aspx", StringComparison.InvariantCultureIgnoreCase))
                 {
                     response.Redirect(request.Url.AbsoluteUri.Replace("https://", "http://"), true);
                 }

@@ -26,7 +26,8 @@ namespace CYBEZA.Reporting
         {
             if (ParameterInfo.MultiValue)
             {
-                ParameterInfo.Values = (String[])GetProperty("Values");
+                // A control without a Values property gives its Value as the only value.
+                ParameterInfo.Values = GetProperty("Values") as String[] ?? new String[] { GetProperty("Value").ToString() };
             }
             else
             {

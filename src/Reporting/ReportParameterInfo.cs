@@ -155,7 +155,7 @@ namespace CYBEZA.Reporting
             {
                 if (HasValue)
                 {
-                    if (paramValues[0].Length == 0)
+                    if (paramValues[0] != null && paramValues[0].Length == 0)
                     {
                         return " ";
                     }

@@ -274,8 +274,8 @@ namespace CYBEZA.Reporting
 
             if (reportWrapper.SubReports.Count > 0)
             {
-                // The handler is attached again on every call that finds subreports, so nested or
-                // repeated loads add more subscriptions.
+                // Detached first, so nested or repeated loads keep a single subscription.
+                report.SubreportProcessing -= new SubreportProcessingEventHandler(rdlViewer_SubreportProcessing);
                 report.SubreportProcessing += new SubreportProcessingEventHandler(rdlViewer_SubreportProcessing);
                 foreach (ReportWrapper childReportWrapper in reportWrapper.SubReports)
                 {

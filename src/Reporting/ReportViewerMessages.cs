@@ -204,8 +204,7 @@ namespace CYBEZA.Reporting
 
         public string NullCheckBoxText
         {
-            // Returns the property's own name as its text.
-            get { return "NullCheckBoxText"; }
+            get { return "Null"; }
         }
 
         public string NullValueText

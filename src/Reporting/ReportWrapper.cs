@@ -776,9 +776,11 @@ namespace CYBEZA.Reporting
 
         private FileInfo GetFileSystemReport(string reportName)
         {
-            // ".rdl" is appended when missing. The custom folder takes precedence over the
-            // standard folder. The returned FileInfo may point to a file that does not exist, and
-            // callers must allow for that.
+            // A path that exists as given is the file itself, as the ReportFile setter loads it.
+            // Otherwise ".rdl" is appended when missing. The custom folder takes precedence over
+            // the standard folder. The returned FileInfo may point to a file that does not exist,
+            // and callers must allow for that.
+            if (File.Exists(reportName)) return new FileInfo(reportName);
             if (!reportName.EndsWith(".rdl", StringComparison.InvariantCultureIgnoreCase)) reportName += ".rdl";
             FileInfo reportFile = new FileInfo(System.IO.Path.Combine(this.ConfigSettings.LocationCustomReports, reportName));
             if (!reportFile.Exists)

@@ -53,7 +53,7 @@ namespace CYBEZA.Web
                 {
                     List<string> result = new List<string>();
                     string exp = GetItem("SPREEDSHEETEXPANDEDNODES");
-                    foreach (string entry in exp.Split(','))
+                    foreach (string entry in exp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         result.Add(entry);
                     }
@@ -74,7 +74,7 @@ namespace CYBEZA.Web
                 {
                     List<string> result = new List<string>();
                     string exp = GetItem("REPORTEXPANDEDNODES");
-                    foreach (string entry in exp.Split(','))
+                    foreach (string entry in exp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         result.Add(entry);
                     }
