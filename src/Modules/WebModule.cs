@@ -51,20 +51,20 @@ namespace CYBEZA.Modules
             
             Trace.Write(GetType(), methodName, "Start OnError");
             
-            Exception e1 = server.GetLastError();
-            if (e1 != null) 
+            Exception lastError = server.GetLastError();
+            if (lastError != null) 
             {
-                if (e1.GetBaseException() != null)
+                if (lastError.GetBaseException() != null)
                 {
-                    e1 = e1.GetBaseException();
+                    lastError = lastError.GetBaseException();
                 }
                 
-                context.Items.Add("error", e1);
+                context.Items.Add("error", lastError);
                 
                 StringBuilder exceptionMessage = new StringBuilder();
-                exceptionMessage.AppendLine(string.Format("MESSAGE: {0}", e1.Message));
-                exceptionMessage.AppendLine(string.Format("SOURCE: {0}", e1.Source));
-                exceptionMessage.AppendLine(string.Format("TARGETSITE: {0}", e1.TargetSite));
+                exceptionMessage.AppendLine(string.Format("MESSAGE: {0}", lastError.Message));
+                exceptionMessage.AppendLine(string.Format("SOURCE: {0}", lastError.Source));
+                exceptionMessage.AppendLine(string.Format("TARGETSITE: {0}", lastError.TargetSite));
                 try
                 {
                     if (request != null)
@@ -81,13 +81,13 @@ namespace CYBEZA.Modules
                     }
                 }
                 catch {}
-                exceptionMessage.AppendLine(string.Format("Error: {0}", e1));
+                exceptionMessage.AppendLine(string.Format("Error: {0}", lastError));
                 TALDAVELLoggerFactory.Logger.Trace(TraceType.THROW, Level.ERROR, GetType(), methodName, exceptionMessage.ToString());
             }
             
             System.Collections.Specialized.NameValueCollection appSettings = System.Configuration.ConfigurationManager.AppSettings;
-            String ShowErrors = appSettings != null ? appSettings["ShowErrors"] : "false";
-            if (!String.IsNullOrEmpty(ShowErrors) && ShowErrors.Equals("true", StringComparison.InvariantCultureIgnoreCase))
+            String showErrors = appSettings != null ? appSettings["ShowErrors"] : "false";
+            if (!String.IsNullOrEmpty(showErrors) && showErrors.Equals("true", StringComparison.InvariantCultureIgnoreCase))
             {
                 return;
             }

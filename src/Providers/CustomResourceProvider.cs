@@ -33,8 +33,8 @@ namespace CYBEZA.Providers
         public CustomResourceProvider(string classKey)
         {
             String resourceFileName = String.Format(CultureInfo.InvariantCulture, "{0}.{1}", MESSAGE_ASSEMBLY, classKey);
-            Assembly CommonMessagesAssembly = Assembly.Load(MESSAGE_ASSEMBLY);
-            resourceManager = new ResourceManager(resourceFileName, CommonMessagesAssembly);
+            Assembly messagesAssembly = Assembly.Load(MESSAGE_ASSEMBLY);
+            resourceManager = new ResourceManager(resourceFileName, messagesAssembly);
         }
         
         /// <summary>

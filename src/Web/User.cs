@@ -346,8 +346,8 @@ namespace CYBEZA.Web
                 }
                 if (result != null && user.Columns.Contains("PASSWORDHASH") && user.Rows[0].IsNull("PASSWORDHASH"))
                 {
-                    string ee = "";
-                    result.ChangePassword(password, out ee);
+                    string errorMessage;
+                    result.ChangePassword(password, out errorMessage);
                 }
 
                 if (result == null)
