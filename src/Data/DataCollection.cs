@@ -282,9 +282,7 @@ AND UPPER(RTRIM(CIMSUser.LDAPUserID)) = @userId";
             List<DbParameter> parameters = new List<DbParameter>();
             parameters.Add(helper.CreateParameter("@userId", DbType.String, userId.Normalize().ToUpperInvariant()));
 
-            DataTable userTable = helper.GetDataTable(sql, parameters);
-
-            return userTable;
+            return helper.GetDataTable(sql, parameters);
         }
 
         /// <summary>
@@ -1052,8 +1050,7 @@ SELECT * FROM CIMSReport WHERE len(RTrim(ReportTemplateFile)) > 0 AND RTrim(User
             }
             else
             {
-                reportId = -1;
-                return reportId;
+                return -1;
             }
 
             string sql = @"

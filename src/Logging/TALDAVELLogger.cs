@@ -241,8 +241,6 @@ namespace CYBEZA.Logging
                 throw new ApplicationException(String.Format("Resource key '{0}' not found in '{1}'", key, bundel));
             }
 
-            String msg = resourceFile.GetString(key);
-
             return resourceFile.GetString(key);
 
         }

@@ -217,11 +217,9 @@ namespace CYBEZA.Reporting
             Warning[] warnings = null;
             string[] streamids;
 
-            byte[] bytes = rdlViewer.LocalReport.Render(
+            return rdlViewer.LocalReport.Render(
                                         format, null, out mimeType, out encoding, out extension,
                                         out streamids, out warnings);
-
-            return bytes;
         }
 
         /// <summary>
